@@ -1,0 +1,84 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Windows.Data;
+using System.Windows.Media;
+using WelnoTra.WebApi;
+using WelnoTra.WebApi.Models;
+
+namespace WelnoTra.ProxyPlayground.Converters
+{
+    /// <summary>
+    /// Colours a site by the one certificate that best represents it. Plain Website kinds are
+    /// always gray.
+    /// </summary>
+    public class CertificateToTextColorConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value is not Website site)
+            {
+                return Brushes.Black;
+            }
+
+            if (site.Kind == WebsiteKind.Website)
+            {
+                return Brushes.Gray;
+            }
+
+            if (site.Certificates == null)
+            {
+                return "- unknown -";
+            }
+
+            // Newest expiry comes first, so within a state the latest certificate wins.
+            var cert = (from c in site.Certificates
+                            orderby c.ValidTill descending
+                            select c).ToArray();
+
+            // Valid is preferred, then Obtaining, then Invalid. Certificates in other states are
+            // ignored, and if none remain the result is black.
+            var cert2 = cert.FirstOrDefault(c => c.State == CertificateStates.Valid) ??
+                        cert.FirstOrDefault(c => c.State == CertificateStates.Obtaining) ??
+                            cert.FirstOrDefault(c => c.State == CertificateStates.Invalid);
+
+            if (cert2 == null) return Brushes.Black;
+
+            switch (cert2.State)
+            {
+                case CertificateStates.Valid:
+                    var now = DateTime.Now;
+                    if (cert2.ValidTill <= now)
+                    {
+                        return Brushes.Red;
+                    }
+
+                    // Example, 90-day certificate: a third is 30 days. It is green up to day 60,
+                    // orange to day 76, orange-red in the last 14 days and red at expiry.
+                    var trit = (cert2.ValidTill - cert2.ValidFrom) / 3;
+                    if (cert2.ValidTill < now.AddDays(14))
+                    {
+                        return Brushes.OrangeRed;
+                    }
+                    if ((cert2.ValidTill - trit) < now)
+                    {
+                        return Brushes.Orange;
+                    }
+
+                    return Brushes.DarkGreen;
+                case CertificateStates.Obtaining:
+                    return Brushes.LightGreen;
+                case CertificateStates.Invalid:
+                    return Brushes.Red;
+                case CertificateStates.Unknown:
+                default:
+                    return Brushes.DarkRed;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

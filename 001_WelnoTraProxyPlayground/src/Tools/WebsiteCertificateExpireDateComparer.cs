@@ -1,0 +1,71 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using WelnoTra.ProxyPlayground.ViewModels;
+using WelnoTra.WebApi.Models;
+
+namespace WelnoTra.ProxyPlayground.Tools;
+
+public class WebsiteCertificateExpireDateComparer : IComparer<ViewModels.WebsiteViewModel>, IComparer
+{
+    public ListSortDirection SortDirection { get; set; }
+
+    public WebsiteCertificateExpireDateComparer(ListSortDirection sortDirection)
+    {
+        SortDirection = sortDirection;
+    }
+
+    public int Compare(ViewModels.WebsiteViewModel x, ViewModels.WebsiteViewModel y)
+    {
+        // Uses the same state priority as CertificateInfo, so the sort matches the date shown in
+        // the list.
+        DateTime GetExpireDate(Website entity)
+        {
+            // Websites with unknown or no certificates get the smallest date and sort first
+            // ascending.
+            if (entity?.Certificates == null)
+            {
+                return DateTime.MinValue;
+            }
+
+            // Newest first so each state's latest expiry is chosen, valid before retry before
+            // failed.
+            var certificates = entity.Certificates.OrderByDescending(i => i.ValidTill).ToArray();
+            
+            var validCertificate = certificates.FirstOrDefault(l => l.State == WebApi.CertificateStates.Valid);
+            if (validCertificate != null)
+            {
+                return validCertificate.ValidTill;
+            }
+            var retryCertificate = certificates.FirstOrDefault(m => m.State == WebApi.CertificateStates.Retry);
+            if (retryCertificate != null)
+            {
+                return retryCertificate.ValidTill;
+            }
+            var failCertificate = certificates.FirstOrDefault(n => n.State == WebApi.CertificateStates.Failed);
+            if (failCertificate != null)
+            {
+                return failCertificate.ValidTill;
+            }
+
+            return DateTime.MinValue;
+        }
+        
+        var xValue = GetExpireDate(x?.Entity);
+        var yValue = GetExpireDate(y?.Entity);
+
+        if (SortDirection == ListSortDirection.Descending)
+        {
+            return Comparer.Default.Compare(yValue, xValue);
+        }
+
+        return Comparer.Default.Compare(xValue, yValue);
+    }
+
+    public int Compare(object x, object y)
+    {
+        return Compare(x as ViewModels.WebsiteViewModel, y as ViewModels.WebsiteViewModel);
+    }
+}

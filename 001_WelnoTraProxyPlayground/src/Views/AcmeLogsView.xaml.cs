@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace WelnoTra.ProxyPlayground.Views;
+
+public partial class AcmeLogsView : UserControl
+{
+    /// <summary>
+    /// Code-behind only loads the XAML; Caliburn binds the Clear button by name.
+    /// </summary>
+    public AcmeLogsView()
+    {
+        InitializeComponent();
+    }
+}

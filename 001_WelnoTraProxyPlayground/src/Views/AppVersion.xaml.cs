@@ -1,0 +1,22 @@
+using System.Windows.Controls;
+
+namespace WelnoTra.ProxyPlayground.Views;
+
+public partial class AppVersion : UserControl
+{
+    public string Version { get; set; }
+    public string Location { get; set; }
+
+    public AppVersion()
+    {
+        InitializeComponent();
+
+        // Binds to itself; the properties raise no change notification, so they must be set before
+        // the bindings read them.
+        DataContext = this;
+
+        Version = "Version: " + AppUpdater.CurrentVersion;
+        // Shows the update feed only for Velopack installs.
+        Location = AppUpdater.IsInstalled ? AppUpdater.UpdateUrl : "local build";
+    }
+}
