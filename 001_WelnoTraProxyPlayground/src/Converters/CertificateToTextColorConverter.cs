@@ -9,7 +9,7 @@ using WelnoTra.WebApi.Models;
 namespace WelnoTra.ProxyPlayground.Converters
 {
     /// <summary>
-    /// Colours a site by the one certificate that best represents it. Plain Website kinds are
+    /// Colours a site by the one certificate that best represents it. Offline websites are
     /// always gray.
     /// </summary>
     public class CertificateToTextColorConverter : IValueConverter
@@ -21,7 +21,7 @@ namespace WelnoTra.ProxyPlayground.Converters
                 return Brushes.Black;
             }
 
-            if (site.Kind == WebsiteKind.Website)
+            if (site.Kind == WebsiteKind.Offline)
             {
                 return Brushes.Gray;
             }
@@ -36,17 +36,17 @@ namespace WelnoTra.ProxyPlayground.Converters
                             orderby c.ValidTill descending
                             select c).ToArray();
 
-            // Valid is preferred, then Obtaining, then Invalid. Certificates in other states are
+            // Active is preferred, then Requesting, then Expired. Certificates in other states are
             // ignored, and if none remain the result is black.
-            var cert2 = cert.FirstOrDefault(c => c.State == CertificateStates.Valid) ??
-                        cert.FirstOrDefault(c => c.State == CertificateStates.Obtaining) ??
-                            cert.FirstOrDefault(c => c.State == CertificateStates.Invalid);
+            var cert2 = cert.FirstOrDefault(c => c.State == CertificateStates.Active) ??
+                        cert.FirstOrDefault(c => c.State == CertificateStates.Requesting) ??
+                            cert.FirstOrDefault(c => c.State == CertificateStates.Expired);
 
             if (cert2 == null) return Brushes.Black;
 
             switch (cert2.State)
             {
-                case CertificateStates.Valid:
+                case CertificateStates.Active:
                     var now = DateTime.Now;
                     if (cert2.ValidTill <= now)
                     {
@@ -66,9 +66,9 @@ namespace WelnoTra.ProxyPlayground.Converters
                     }
 
                     return Brushes.DarkGreen;
-                case CertificateStates.Obtaining:
+                case CertificateStates.Requesting:
                     return Brushes.LightGreen;
-                case CertificateStates.Invalid:
+                case CertificateStates.Expired:
                     return Brushes.Red;
                 case CertificateStates.Unknown:
                 default:

@@ -30,21 +30,21 @@ public class WebsiteCertificateExpireDateComparer : IComparer<ViewModels.Website
                 return DateTime.MinValue;
             }
 
-            // Newest first so each state's latest expiry is chosen, valid before retry before
-            // failed.
+            // Newest first so each state's latest expiry is chosen, active before requesting before
+            // expired.
             var certificates = entity.Certificates.OrderByDescending(i => i.ValidTill).ToArray();
             
-            var validCertificate = certificates.FirstOrDefault(l => l.State == WebApi.CertificateStates.Valid);
+            var validCertificate = certificates.FirstOrDefault(l => l.State == WebApi.CertificateStates.Active);
             if (validCertificate != null)
             {
                 return validCertificate.ValidTill;
             }
-            var retryCertificate = certificates.FirstOrDefault(m => m.State == WebApi.CertificateStates.Retry);
+            var retryCertificate = certificates.FirstOrDefault(m => m.State == WebApi.CertificateStates.Requesting);
             if (retryCertificate != null)
             {
                 return retryCertificate.ValidTill;
             }
-            var failCertificate = certificates.FirstOrDefault(n => n.State == WebApi.CertificateStates.Failed);
+            var failCertificate = certificates.FirstOrDefault(n => n.State == WebApi.CertificateStates.Expired);
             if (failCertificate != null)
             {
                 return failCertificate.ValidTill;

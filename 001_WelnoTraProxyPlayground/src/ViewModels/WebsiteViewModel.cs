@@ -112,12 +112,12 @@ public class WebsiteViewModel : Screen
                 return "- unknown -";
             }
 
-            // Newest first, so within each state the latest expiry wins; a valid certificate
-            // always beats a newer retry or failed one.
+            // Newest first, so within each state the latest expiry wins; an active certificate
+            // always beats a newer requesting or expired one.
             var certificates = Entity.Certificates.OrderByDescending(c => c.ValidTill).ToArray();
-            var cert = certificates.FirstOrDefault(c => c.State == CertificateStates.Valid) ??
-                       certificates.FirstOrDefault(c => c.State == CertificateStates.Retry) ??
-                       certificates.FirstOrDefault(c => c.State == CertificateStates.Failed);
+            var cert = certificates.FirstOrDefault(c => c.State == CertificateStates.Active) ??
+                       certificates.FirstOrDefault(c => c.State == CertificateStates.Requesting) ??
+                       certificates.FirstOrDefault(c => c.State == CertificateStates.Expired);
 
             if (cert == null)
             {
@@ -126,10 +126,10 @@ public class WebsiteViewModel : Screen
 
             switch (cert.State)
             {
-                case CertificateStates.Valid:
+                case CertificateStates.Active:
                     return $"{cert.ValidTill:yyyy-MM-dd HH:mm}";
-                case CertificateStates.Failed:
-                case CertificateStates.Retry:
+                case CertificateStates.Expired:
+                case CertificateStates.Requesting:
                 default:
                     return $"{cert.ValidTill:yy-MM-dd} {cert.State}";
             }

@@ -22,11 +22,12 @@ using Caliburn.Micro;
 using DnsChecker = WelnoTra.ProxyPlayground.Tools.DnsCheck.DnsChecker;
 using DnsLookup = WelnoTra.ProxyPlayground.Tools.DnsCheck.DnsLookup;
 using Server = WelnoTra.WebApi.Models.Server;
+using ProxyServer = WelnoTra.ProxyPlayground.Settings.ProxyServer;
 using IOPath = System.IO.Path;
 
 namespace WelnoTra.ProxyPlayground.ViewModels
 {
-    public class WebsitesViewModel: BaseTabViewModel<Settings.ProxyServer>
+    public class WebsitesViewModel: BaseTabViewModel<ProxyServer>
     {
         public override string DisplayName
         {
@@ -34,7 +35,7 @@ namespace WelnoTra.ProxyPlayground.ViewModels
             set { }
         }
 
-        public new Settings.ProxyServer Settings => (Settings.ProxyServer)base.Settings;
+        public new ProxyServer Settings => (ProxyServer)base.Settings;
 
         public WelnoTraApiClient Client { get; private set; }
 
@@ -89,7 +90,7 @@ namespace WelnoTra.ProxyPlayground.ViewModels
         string _hostnameFilter = "";
         string _tagFilter = "";
 
-        public WebsitesViewModel(Settings.ProxyServer settings) : base(settings)
+        public WebsitesViewModel(ProxyServer settings) : base(settings)
         {
             Entities = new ObservableCollection<WebsiteViewModel>();
             _entitiesView = CollectionViewSource.GetDefaultView(Entities);
@@ -307,9 +308,9 @@ namespace WelnoTra.ProxyPlayground.ViewModels
             try
             {
                 var cert = await Client.WebsiteCertificateGetById(vm.Entity.Id);
-                // A certificate is only offered when it is signed and both PEM parts are
+                // A certificate is only offered when it is active and both PEM parts are
                 // non-blank.
-                if (cert.State != CertificateStates.Signed ||
+                if (cert.State != CertificateStates.Active ||
                     string.IsNullOrWhiteSpace(cert.PemCertificate) ||
                     string.IsNullOrWhiteSpace(cert.PemCertificateKey))
                 {
@@ -562,7 +563,7 @@ namespace WelnoTra.ProxyPlayground.ViewModels
                 }));
 
                 // Only servers that serve websites are proxy servers a website can point to
-                List<string> proxyServerNames = servers.Where(s => s.Services.HasFlag(ServerServices.Websites))
+                List<string> proxyServerNames = servers.Where(s => s.Services.HasFlag(ServerServices.Proxy))
                                                        .Select(s => s.Name).ToList();
 
                 // A fresh label per run, so the answer never comes from a cache
@@ -748,7 +749,7 @@ namespace WelnoTra.ProxyPlayground.ViewModels
 
             if (close && AcmeLogs != null)
             {
-                await AcmeLogs.DeactivateAsync(true, cancellationToken);
+                await ((IDeactivate)AcmeLogs).DeactivateAsync(true, cancellationToken);
             }
 
             await base.OnDeactivateAsync(close, cancellationToken);

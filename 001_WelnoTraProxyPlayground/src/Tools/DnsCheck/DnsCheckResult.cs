@@ -21,7 +21,7 @@ public class DnsCheckResult
     /// <summary>
     /// Drives the "(wildcard)" suffix so a probe name's result is not read as the bare host's.
     /// </summary>
-    public bool IsWildcard => Scope is CertificateScope.Wildcard or CertificateScope.WildcardSingle;
+    public bool IsWildcard => Scope is CertificateScope.Wildcard or CertificateScope.WildcardWithApex;
 
     public IReadOnlyList<DnsLookup> Lookups { get; init; } = Array.Empty<DnsLookup>();
 

@@ -47,7 +47,7 @@ public class DnsChecker
         // machine's DNS configuration; a null result sticks for the checker's lifetime.
         _systemClient = new Lazy<LookupClient?>(() =>
         {
-            var servers = NameServer.ResolveNameServers(skipIpv6SiteLocal: true, fallbackToGooglePublic: false);
+            var servers = NameServer.ResolveNameServers(skipIPv6SiteLocal: true, fallbackToGooglePublicDns: false);
             // No system resolvers found means no fallback at all; LookupAsync then reports the
             // public error alone.
             if (servers == null || servers.Count == 0) { return null; }
@@ -93,7 +93,7 @@ public class DnsChecker
     /// <summary>
     /// The names a certificate of the given scope has to cover: just the server for
     /// a single name, a probe name under the server for the wildcard scopes, and for
-    /// <see cref="CertificateScope.Wildcard"/> the server as well.
+    /// <see cref="CertificateScope.WildcardWithApex"/> the server as well.
     /// <paramref name="probeLabel"/> stands in for the <c>*</c> so the name stays
     /// a valid DNS name.
     /// </summary>
@@ -102,8 +102,8 @@ public class DnsChecker
         hostname = Normalize(hostname);
         return scope switch
         {
-            CertificateScope.Wildcard => [probeLabel + "." + hostname, hostname],
-            CertificateScope.WildcardSingle => [probeLabel + "." + hostname],
+            CertificateScope.WildcardWithApex => [probeLabel + "." + hostname, hostname],
+            CertificateScope.Wildcard => [probeLabel + "." + hostname],
             _ => [hostname],
         };
     }
