@@ -14,7 +14,7 @@ using Microsoft.Extensions.Options;
 using WelnoTra.WebApi;
 using WelnoTra.WebApi.Models;
 
-namespace WelnoTra.ApiServer;
+namespace WelnoTra.Stubs;
 
 public static class ApiServer
 {

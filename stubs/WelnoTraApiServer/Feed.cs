@@ -3,7 +3,7 @@
 using System.Text.Json;
 using System.Threading.Channels;
 
-namespace WelnoTra.ApiServer;
+namespace WelnoTra.Stubs;
 
 public class Feed<T>
 {
