@@ -11,12 +11,12 @@ public partial class AppVersion : UserControl
     {
         InitializeComponent();
 
-        // Binds to itself; the properties raise no change notification, so they must be set before
-        // the bindings read them.
-        DataContext = this;
-
         Version = "Version: " + AppUpdater.CurrentVersion;
         // Shows the update feed only for Velopack installs.
         Location = AppUpdater.IsInstalled ? AppUpdater.UpdateUrl : "local build";
+
+        // Binds to itself; the properties raise no change notification, so they must be set before
+        // the bindings read them.
+        DataContext = this;
     }
 }
