@@ -43,6 +43,7 @@ public class Feed<T>
     {
         var ct = context.RequestAborted;
         var channel = Channel.CreateUnbounded<T>();
+        Task WriteEvent(T entry) => context.Response.WriteAsync("data: " + JsonSerializer.Serialize(entry, json) + "\n\n", ct);
         List<T> past;
         lock (_entries)
         {
@@ -55,7 +56,7 @@ public class Feed<T>
             context.Response.ContentType = "text/event-stream";
             foreach (var entry in past)
             {
-                await context.Response.WriteAsync("data: " + JsonSerializer.Serialize(entry, json) + "\n\n", ct);
+                await WriteEvent(entry);
             }
             await context.Response.Body.FlushAsync(ct);
 
@@ -78,7 +79,7 @@ public class Feed<T>
                 {
                     if (filter(entry))
                     {
-                        await context.Response.WriteAsync("data: " + JsonSerializer.Serialize(entry, json) + "\n\n", ct);
+                        await WriteEvent(entry);
                     }
                 }
                 await context.Response.Body.FlushAsync(ct);
