@@ -47,7 +47,7 @@ public class Feed<T>
         List<T> past;
         lock (_entries)
         {
-            past = _entries.Where(filter).TakeLast(Math.Max(history, 0)).ToList();
+            past = Query(filter, history);
             _listeners.Add(channel.Writer);
         }
 
