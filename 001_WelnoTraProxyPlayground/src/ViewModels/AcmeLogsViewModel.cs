@@ -160,7 +160,9 @@ namespace WelnoTra.ProxyPlayground.ViewModels
                     }
                     ConnectionStatus = "Stream closed by server, reconnecting...";
                 }
-                catch (OperationCanceledException) { break; }
+                // Only the loop's own token stops it; a timeout of the request or stream is
+                // retried like any other lost connection.
+                catch (OperationCanceledException) when (ct.IsCancellationRequested) { break; }
                 catch (Exception ex)
                 {
                     ConnectionStatus = $"Connection lost: {ex.Message} (retry in {backoff.TotalSeconds:0}s)";

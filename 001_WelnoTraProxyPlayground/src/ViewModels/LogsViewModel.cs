@@ -148,7 +148,9 @@ public class LogsViewModel : BaseTabViewModel<ProxyServer>
                 // A stream that ends normally is retried too; only cancellation stops the loop.
                 ConnectionStatus = "Stream closed by server, reconnecting...";
             }
-            catch (OperationCanceledException)
+            // Only the loop's own token stops it; a timeout of the request or stream is retried
+            // like any other lost connection.
+            catch (OperationCanceledException) when (ct.IsCancellationRequested)
             {
                 break;
             }
