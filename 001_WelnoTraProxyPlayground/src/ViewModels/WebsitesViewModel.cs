@@ -592,12 +592,15 @@ namespace WelnoTra.ProxyPlayground.ViewModels
 
                 using SemaphoreSlim semaphore = new(8);
                 // At most 8 websites are checked at the same time. WaitAsync honours the token, so
-                // cancelled waiters never enter the body.
+                // cancelled waiters never run a query; they are cleared by the cancellation
+                // handler too, and release no slot they never took.
                 await Task.WhenAll(checkedTargets.Select(async vm =>
                 {
-                    await semaphore.WaitAsync(ct);
+                    bool entered = false;
                     try
                     {
+                        await semaphore.WaitAsync(ct);
+                        entered = true;
                         IReadOnlyList<string> names =
                             DnsChecker.NamesToCheck(vm.Entity.Hostname, vm.Entity.Scope, probeLabel);
 
@@ -660,7 +663,7 @@ namespace WelnoTra.ProxyPlayground.ViewModels
                     {
                         // Release runs even after a failure, so the remaining websites keep
                         // getting a slot.
-                        semaphore.Release();
+                        if (entered) semaphore.Release();
                     }
                 }));
             }
