@@ -65,14 +65,21 @@ public class ProxyServersViewModel : Screen
             return false;
         }
 
-        // The dialog edits the passed object in place, so a cancelled edit of an existing entry
-        // still keeps any changes typed.
-        var proxyServerVm = new ProxyServerViewModel(proxyServer);
+        // An entry of the list is edited on a clone that takes its place on OK, so a cancelled
+        // edit keeps none of the changes typed. New and copied entries are edited in place.
+        var index = ProxyServers.IndexOf(proxyServer);
+        var edited = index >= 0 ? proxyServer.Clone() : proxyServer;
+        var proxyServerVm = new ProxyServerViewModel(edited);
 
         var wm = IoC.Get<IWindowManager>();
         var result = await wm.ShowDialogAsync(proxyServerVm);
         if (result.GetValueOrDefault())
         {
+            if (index >= 0)
+            {
+                ProxyServers[index] = edited;
+                SelectedProxyServer = edited;
+            }
             return true;
         }
 
