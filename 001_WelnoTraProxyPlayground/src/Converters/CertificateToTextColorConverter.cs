@@ -28,7 +28,7 @@ namespace WelnoTra.ProxyPlayground.Converters
 
             if (site.Certificates == null)
             {
-                return "- unknown -";
+                return Brushes.Black;
             }
 
             // Newest expiry comes first, so within a state the latest certificate wins.
