@@ -85,9 +85,9 @@ public class DnsChecker
     /// </summary>
     public static string NewProbeLabel()
     {
-        // Four hex digits of a GUID give 65536 possible labels; the prefix keeps the probe
-        // recognisable in resolver logs.
-        return ProbePrefix + Guid.NewGuid().ToString("N")[..4];
+        // The 32 hex digits of a GUID never repeat, and with the prefix stay within a DNS label's
+        // 63 characters; the prefix keeps the probe recognisable in resolver logs.
+        return ProbePrefix + Guid.NewGuid().ToString("N");
     }
 
     /// <summary>
