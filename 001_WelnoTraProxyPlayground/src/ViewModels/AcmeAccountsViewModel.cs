@@ -161,6 +161,9 @@ namespace WelnoTra.ProxyPlayground.ViewModels
             try
             {
                 var entity = await Client.AcmeAccountPut(copy.Entity);
+                // The updated account takes the old row's place, so a failed reload shows no
+                // duplicate.
+                Entities.Remove(entityVm);
                 Entities.Add(new AcmeAccountViewModel(entity));
             }
             catch (Exception ex)

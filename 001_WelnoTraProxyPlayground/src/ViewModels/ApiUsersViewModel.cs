@@ -125,7 +125,9 @@ namespace WelnoTra.ProxyPlayground.ViewModels
             try
             {
                 var newEntity = await Client.ApiUserPut(entityVmCopy.Entity);
-                // Replaced on the following Refresh, which clears and reloads the list.
+                // Takes the old row's place, and is replaced on the following Refresh, which
+                // clears and reloads the list.
+                Entities.Remove(entity);
                 Entities.Add(new ApiUserViewModel(newEntity));
             }
             catch (Exception ex)

@@ -127,7 +127,9 @@ public class ServersViewModel : BaseTabViewModel<ProxyServer>
         try
         {
             var result = await Client.ServerPut(_entity.Entity);
-            // The added row is short-lived: the Refresh below clears and reloads the whole list.
+            // The updated server takes the old row's place; the Refresh below then clears and
+            // reloads the whole list.
+            Entities.Remove(entityVm);
             Entities.Add(new ServerViewModel(result));
         }
         catch (Exception ex)

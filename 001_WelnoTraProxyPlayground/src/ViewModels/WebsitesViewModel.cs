@@ -199,8 +199,9 @@ namespace WelnoTra.ProxyPlayground.ViewModels
             try
             {
                 var changed = await Client.WebsitePut(copy.Entity);
-                // The changed item is added next to the old row; the Refresh below replaces the
-                // whole list, so duplicates do not persist.
+                // The changed item takes the old row's place; the Refresh below then replaces the
+                // whole list.
+                Entities.Remove(entityVm);
                 Entities.Add(new WebsiteViewModel(changed));
             }
             catch (Exception x)
