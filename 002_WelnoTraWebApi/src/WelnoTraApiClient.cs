@@ -436,7 +436,7 @@ namespace WelnoTra.WebApi
       // ResponseHeadersRead returns once the headers arrive, so the open-ended body is read line
       // by line rather than buffered. The streaming client has no timeout, so only the token or
       // the server ends the wait.
-      var response = await this.StreamingHttpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
+      using var response = await this.StreamingHttpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
       response.EnsureSuccessStatusCode();
 
       using var stream = await response.Content.ReadAsStreamAsync(cancellationToken);
@@ -523,7 +523,7 @@ namespace WelnoTra.WebApi
       var request = this.CreateRequest(HttpMethod.Get, "/api/v1/acmelog/stream" + query);
       // ResponseHeadersRead keeps the body unbuffered. Without it, the call would wait for a
       // stream that never finishes.
-      var response = await this.StreamingHttpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
+      using var response = await this.StreamingHttpClient.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
       response.EnsureSuccessStatusCode();
 
       using var stream = await response.Content.ReadAsStreamAsync(cancellationToken);
