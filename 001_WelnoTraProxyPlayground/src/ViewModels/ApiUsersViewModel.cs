@@ -114,10 +114,10 @@ namespace WelnoTra.ProxyPlayground.ViewModels
 
         public async void Edit(ApiUserViewModel entityVm = null)
         {
-            var entity = entityVm ?? SelectedEntity;
-            if (entity is null) return;
+            entityVm = entityVm ?? SelectedEntity;
+            if (entityVm is null) return;
             // Edit a clone so cancelling the dialog leaves the listed entity unchanged.
-            var entityVmCopy = entity.Clone();
+            var entityVmCopy = entityVm.Clone();
             if (!await EditInWindow(entityVmCopy))
                 return;
 
@@ -127,7 +127,7 @@ namespace WelnoTra.ProxyPlayground.ViewModels
                 var newEntity = await Client.ApiUserPut(entityVmCopy.Entity);
                 // Takes the old row's place, and is replaced on the following Refresh, which
                 // clears and reloads the list.
-                Entities.Remove(entity);
+                Entities.Remove(entityVm);
                 Entities.Add(new ApiUserViewModel(newEntity));
             }
             catch (Exception ex)
@@ -142,9 +142,9 @@ namespace WelnoTra.ProxyPlayground.ViewModels
 
         public async void Copy()
         {
-            var entity = SelectedEntity;
-            if (entity is null) return;
-            var entityVmCopy = entity.Clone();
+            var entityVm = SelectedEntity;
+            if (entityVm is null) return;
+            var entityVmCopy = entityVm.Clone();
             if (!await EditInWindow(entityVmCopy))
                 return;
 
@@ -168,14 +168,14 @@ namespace WelnoTra.ProxyPlayground.ViewModels
 
         public async void Delete()
         {
-            var entity = SelectedEntity;
-            if (entity is null) return;
+            var entityVm = SelectedEntity;
+            if (entityVm is null) return;
 
             FormEnabled = false;
             try
             {
-                await Client.ApiUserDelete(entity.Entity.Id);
-                Entities.Remove(entity);
+                await Client.ApiUserDelete(entityVm.Entity.Id);
+                Entities.Remove(entityVm);
             }
             catch (Exception ex)
             {

@@ -43,8 +43,7 @@ public class ServerViewModel : Screen
     set
     {
       // Only the Proxy bit changes; any other service flags on the entity are kept as they are.
-      var temp = value ? Entity.Services | ServerServices.Proxy : Entity.Services & ~ServerServices.Proxy;
-      Entity.Services = temp;
+      Entity.Services = value ? Entity.Services | ServerServices.Proxy : Entity.Services & ~ServerServices.Proxy;
       NotifyOfPropertyChange(nameof(ServiceProxy));
     }
   }
@@ -54,8 +53,7 @@ public class ServerViewModel : Screen
     get { return Entity.Services.HasFlag(ServerServices.LetsEncrypt); }
     set
     {
-      var temp = value ? Entity.Services | ServerServices.LetsEncrypt : Entity.Services & ~ServerServices.LetsEncrypt;
-      Entity.Services = temp;
+      Entity.Services = value ? Entity.Services | ServerServices.LetsEncrypt : Entity.Services & ~ServerServices.LetsEncrypt;
       NotifyOfPropertyChange(nameof(ServiceLetsEncrypt));
     }
   }

@@ -59,11 +59,11 @@ public class ServersViewModel : BaseTabViewModel<ProxyServer>
 
         try
         {
-            var coll = await Client.ServerGet();
+            var entities = await Client.ServerGet();
 
             Entities.Clear();
             // Sorted case-insensitively by name; a null name sorts first.
-            foreach (var entity in coll.OrderBy(e => e.Name, StringComparer.OrdinalIgnoreCase))
+            foreach (var entity in entities.OrderBy(e => e.Name, StringComparer.OrdinalIgnoreCase))
             {
                 Entities.Add(new ServerViewModel(entity));
             }
@@ -87,16 +87,16 @@ public class ServersViewModel : BaseTabViewModel<ProxyServer>
 
     public async void New()
     {
-        var _entity = new ServerViewModel(new Server());
+        var entityVm = new ServerViewModel(new Server());
 
-        if (await EditInWindow(_entity) == false)
+        if (await EditInWindow(entityVm) == false)
             return;
 
         FormEnabled = false;
 
         try
         {
-            var result = await Client.ServerPost(_entity.Entity);
+            var result = await Client.ServerPost(entityVm.Entity);
             Entities.Add(new ServerViewModel(result));
         }
         catch (Exception ex)
@@ -118,15 +118,15 @@ public class ServersViewModel : BaseTabViewModel<ProxyServer>
             return;
 
         // Edits go to a clone so cancelling the dialog leaves the listed row untouched.
-        var _entity = entityVm.Clone();
-        if (await EditInWindow(_entity) == false)
+        var copy = entityVm.Clone();
+        if (await EditInWindow(copy) == false)
             return;
 
         FormEnabled = false;
 
         try
         {
-            var result = await Client.ServerPut(_entity.Entity);
+            var result = await Client.ServerPut(copy.Entity);
             // The updated server takes the old row's place; the Refresh below then clears and
             // reloads the whole list.
             Entities.Remove(entityVm);

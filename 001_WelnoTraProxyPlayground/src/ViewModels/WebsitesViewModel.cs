@@ -156,8 +156,8 @@ namespace WelnoTra.ProxyPlayground.ViewModels
         /// </summary>
         public async void New()
         {
-            var entity = new WebsiteViewModel(new Website());
-            if (!await EditInWindow(entity))
+            var entityVm = new WebsiteViewModel(new Website());
+            if (!await EditInWindow(entityVm))
             {
                 return;
             }
@@ -166,7 +166,7 @@ namespace WelnoTra.ProxyPlayground.ViewModels
 
             try
             {
-                var created = await Client.WebsitePost(entity.Entity);
+                var created = await Client.WebsitePost(entityVm.Entity);
                 Entities.Add(new WebsiteViewModel(created));
             }
             catch (Exception x)
@@ -252,8 +252,8 @@ namespace WelnoTra.ProxyPlayground.ViewModels
         /// </summary>
         public async void Delete()
         {
-            WebsiteViewModel entity = SelectedEntity;
-            if (entity == null) return;
+            WebsiteViewModel entityVm = SelectedEntity;
+            if (entityVm == null) return;
 
             FormEnabled = false;
 
@@ -281,8 +281,8 @@ namespace WelnoTra.ProxyPlayground.ViewModels
                 }
                 else
                 {
-                    await Client.WebsiteDelete(entity.Entity.Id);
-                    Entities.Remove(entity);
+                    await Client.WebsiteDelete(entityVm.Entity.Id);
+                    Entities.Remove(entityVm);
                 }
             }
             catch (Exception x)
