@@ -154,9 +154,7 @@ namespace WelnoTra.ProxyPlayground.ViewModels
                         backoff = TimeSpan.FromSeconds(1);
                         ConnectionStatus = "Live";
                         // Marshal onto the UI dispatcher; the receiving handler is sync but cheap (a few mutations).
-                        var local = entry;
-                        // Copy into a local so each queued callback appends its own entry.
-                        this.OnUIThread(() => Append(local));
+                        this.OnUIThread(() => Append(entry));
                     }
                     ConnectionStatus = "Stream closed by server, reconnecting...";
                 }
@@ -187,7 +185,7 @@ namespace WelnoTra.ProxyPlayground.ViewModels
                 // paused.
                 if (!_seenIds.Add(entry.Id)) return; // dedupe live stream vs replay
                 _seenIdsOrder.Enqueue(entry.Id);
-                while (_seenIdsOrder.Count > 4 * 1000) _seenIds.Remove(_seenIdsOrder.Dequeue());
+                while (_seenIdsOrder.Count > MaxEntries * 2) _seenIds.Remove(_seenIdsOrder.Dequeue());
             }
 
             // While paused, entries pile up in _pausedBuffer with no size limit; the cap applies

@@ -133,7 +133,7 @@ public class LogsViewModel : BaseTabViewModel<ProxyServer>
             try
             {
                 ConnectionStatus = "Connecting...";
-                await foreach (var item in Client.LogStream(StreamHistory, ct))
+                await foreach (var entry in Client.LogStream(StreamHistory, ct))
                 {
                     // Any received item resets the delay, so after a good reconnect the next
                     // failure waits 1s again.
@@ -141,7 +141,6 @@ public class LogsViewModel : BaseTabViewModel<ProxyServer>
                     ConnectionStatus = "Live";
 
                     // Hand the row over on the UI thread; the collection is observed by a view.
-                    var entry = item;
                     OnUIThread(() => Append(entry));
                 }
 
