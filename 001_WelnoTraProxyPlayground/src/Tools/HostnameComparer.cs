@@ -6,11 +6,11 @@ namespace WelnoTra.ProxyPlayground.Tools
     {
         public int Compare(string x, string y)
         {
-            var x2 = ComparerHelpers.DomainNameReorder(x);
-            var y2 = ComparerHelpers.DomainNameReorder(y);
+            var xValue = ComparerHelpers.DomainNameReorder(x);
+            var yValue = ComparerHelpers.DomainNameReorder(y);
 
             // Ordinal compare, so case matters and uppercase sorts before lowercase.
-            return string.CompareOrdinal(x2, y2);
+            return string.CompareOrdinal(xValue, yValue);
         }
     }
 }

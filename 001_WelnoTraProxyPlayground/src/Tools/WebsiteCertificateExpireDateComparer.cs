@@ -32,22 +32,22 @@ public class WebsiteCertificateExpireDateComparer : IComparer<ViewModels.Website
 
             // Newest first so each state's latest expiry is chosen, active before requesting before
             // expired.
-            var certificates = entity.Certificates.OrderByDescending(i => i.ValidTill).ToArray();
+            var certificates = entity.Certificates.OrderByDescending(c => c.ValidTill).ToArray();
             
-            var validCertificate = certificates.FirstOrDefault(l => l.State == WebApi.CertificateStates.Active);
-            if (validCertificate != null)
+            var activeCertificate = certificates.FirstOrDefault(c => c.State == WebApi.CertificateStates.Active);
+            if (activeCertificate != null)
             {
-                return validCertificate.ValidTill;
+                return activeCertificate.ValidTill;
             }
-            var retryCertificate = certificates.FirstOrDefault(m => m.State == WebApi.CertificateStates.Requesting);
-            if (retryCertificate != null)
+            var requestingCertificate = certificates.FirstOrDefault(c => c.State == WebApi.CertificateStates.Requesting);
+            if (requestingCertificate != null)
             {
-                return retryCertificate.ValidTill;
+                return requestingCertificate.ValidTill;
             }
-            var failCertificate = certificates.FirstOrDefault(n => n.State == WebApi.CertificateStates.Expired);
-            if (failCertificate != null)
+            var expiredCertificate = certificates.FirstOrDefault(c => c.State == WebApi.CertificateStates.Expired);
+            if (expiredCertificate != null)
             {
-                return failCertificate.ValidTill;
+                return expiredCertificate.ValidTill;
             }
 
             return DateTime.MinValue;

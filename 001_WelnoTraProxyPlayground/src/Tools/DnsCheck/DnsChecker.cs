@@ -355,8 +355,8 @@ public class DnsChecker
     {
         // Expected entries of the other family are dropped, so an IPv4 check never counts IPv6
         // server addresses as missing.
-        var expected4 = expected.Where(e => e.Address.AddressFamily == family).ToArray();
-        var expectedSet = new HashSet<IPAddress>(expected4.Select(e => e.Address));
+        var expectedInFamily = expected.Where(e => e.Address.AddressFamily == family).ToArray();
+        var expectedSet = new HashSet<IPAddress>(expectedInFamily.Select(e => e.Address));
 
         var worst = DnsCheckStatus.Ok;
         var message = "";
@@ -379,7 +379,7 @@ public class DnsChecker
             Family = family,
             Scope = scope,
             Lookups = lookups,
-            Expected = expected4,
+            Expected = expectedInFamily,
             Message = message,
         };
     }
