@@ -32,35 +32,35 @@ namespace WelnoTra.ProxyPlayground.Converters
             }
 
             // Newest expiry comes first, so within a state the latest certificate wins.
-            var cert = (from c in site.Certificates
+            var certificates = (from c in site.Certificates
                             orderby c.ValidTill descending
                             select c).ToArray();
 
             // Active is preferred, then Requesting, then Expired. Certificates in other states are
             // ignored, and if none remain the result is black.
-            var cert2 = cert.FirstOrDefault(c => c.State == CertificateStates.Active) ??
-                        cert.FirstOrDefault(c => c.State == CertificateStates.Requesting) ??
-                            cert.FirstOrDefault(c => c.State == CertificateStates.Expired);
+            var cert = certificates.FirstOrDefault(c => c.State == CertificateStates.Active) ??
+                        certificates.FirstOrDefault(c => c.State == CertificateStates.Requesting) ??
+                            certificates.FirstOrDefault(c => c.State == CertificateStates.Expired);
 
-            if (cert2 == null) return Brushes.Black;
+            if (cert == null) return Brushes.Black;
 
-            switch (cert2.State)
+            switch (cert.State)
             {
                 case CertificateStates.Active:
                     var now = DateTime.Now;
-                    if (cert2.ValidTill <= now)
+                    if (cert.ValidTill <= now)
                     {
                         return Brushes.Red;
                     }
 
                     // Example, 90-day certificate: a third is 30 days. It is green up to day 60,
                     // orange to day 76, orange-red in the last 14 days and red at expiry.
-                    var trit = (cert2.ValidTill - cert2.ValidFrom) / 3;
-                    if (cert2.ValidTill < now.AddDays(14))
+                    var third = (cert.ValidTill - cert.ValidFrom) / 3;
+                    if (cert.ValidTill < now.AddDays(14))
                     {
                         return Brushes.OrangeRed;
                     }
-                    if ((cert2.ValidTill - trit) < now)
+                    if ((cert.ValidTill - third) < now)
                     {
                         return Brushes.Orange;
                     }

@@ -21,7 +21,7 @@ namespace WelnoTra.ProxyPlayground.Converters
             return string.Join(", ", source);
         }
 
-        public object ConvertBack(object value, Type targetTypes, object parameter, CultureInfo culture)
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new NotImplementedException();
         }

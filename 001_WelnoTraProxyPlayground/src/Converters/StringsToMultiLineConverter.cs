@@ -18,7 +18,7 @@ namespace WelnoTra.ProxyPlayground.Converters
             return string.Join(Environment.NewLine, source);
         }
 
-        public object ConvertBack(object value, Type targetTypes, object parameter, CultureInfo culture)
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             if (value is not string v || string.IsNullOrEmpty(v))
             {
@@ -26,8 +26,7 @@ namespace WelnoTra.ProxyPlayground.Converters
             }
             // Blank lines are dropped and entries trimmed: "a\r\n\r\n b " gives ["a", "b"]. Lines
             // are split only on Environment.NewLine.
-            var result = v.Split([Environment.NewLine], StringSplitOptions.RemoveEmptyEntries|StringSplitOptions.TrimEntries).ToList();
-            return result;
+            return v.Split([Environment.NewLine], StringSplitOptions.RemoveEmptyEntries|StringSplitOptions.TrimEntries).ToList();
         }
     }
 }
