@@ -47,16 +47,16 @@ public partial class AppView : Window, INotifyPropertyChanged
         var tcs = new TaskCompletionSource<bool>();
 
         // Define the event handler
-        RoutedEventHandler lambda = null;
-        lambda = (s, e) =>
+        RoutedEventHandler handler = null;
+        handler = (s, e) =>
         {
             // Detaching first ensures SetResult runs only once; a second call would throw.
-            btn.Click -= lambda; // Unsubscribe to prevent multiple triggers
+            btn.Click -= handler; // Unsubscribe to prevent multiple triggers
             tcs.SetResult(true); // Complete the task
         };
 
         // Subscribe to the Click event
-        btn.Click += lambda;
+        btn.Click += handler;
 
         // Return the Task
         return tcs.Task;

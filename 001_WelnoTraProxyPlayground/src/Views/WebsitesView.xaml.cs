@@ -55,7 +55,6 @@ namespace WelnoTra.ProxyPlayground.Views
 
         private void ConnectionDataGridSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var dataGrid = sender as DataGrid;
             var selectionList = (sender as DataGrid)?.SelectedItems.OfType<WebsiteViewModel>().ToList();
             // The whole multi-selection is passed on as a list, and becomes null when the sender
             // is not a DataGrid.
@@ -109,7 +108,7 @@ namespace WelnoTra.ProxyPlayground.Views
                     listViewSource.CustomSort = new WebsiteDnsComparer(vm => DnsCheckResult.Rank(vm.DnsV6?.Status ?? DnsCheckStatus.NotChecked), listSortDirection);
                     break;
 
-                case "DnssecInfo":
+                case nameof(WebsiteViewModel.DnssecInfo):
                     listViewSource.CustomSort = new WebsiteDnsComparer(vm => DnssecCheckResult.Rank(vm.Dnssec?.Status ?? DnssecStatus.NotChecked), listSortDirection);
                     break;
 

@@ -33,14 +33,13 @@ namespace WelnoTra.ProxyPlayground.Views.Settings
         /// <summary>
         /// Each string becomes its own ComboBoxItem, added after any items already present.
         /// </summary>
-        private void AddComboBoxItem(ComboBox comboBox, params string[] urls)
+        private void AddComboBoxItem(ComboBox comboBox, params string[] values)
         {
-            foreach (var url in urls)
+            foreach (var value in values)
             {
-                var items = comboBox.Items;
                 var item = new ComboBoxItem();
-                item.Content = url;
-                items.Add(item);
+                item.Content = value;
+                comboBox.Items.Add(item);
             }
         }
     }
