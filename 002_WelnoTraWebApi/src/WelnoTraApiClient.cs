@@ -89,8 +89,7 @@ namespace WelnoTra.WebApi
 
     private HttpRequestMessage CreateRequest(HttpMethod method, string url)
     {
-      var request = new HttpRequestMessage(method, url);
-      return request;
+      return new HttpRequestMessage(method, url);
     }
 
     private HttpRequestMessage CreateRequest<T>(HttpMethod method, string url, T data)

@@ -165,9 +165,7 @@ namespace WelnoTra.ProxyPlayground.Settings
                 var xmlString = xmlDocument.OuterXml;
 
                 using var read = new StringReader(xmlString);
-                var outType = typeof(T);
-
-                var serializer = new XmlSerializer(outType);
+                var serializer = new XmlSerializer(typeof(T));
                 using (XmlReader reader = new XmlTextReader(read) { DtdProcessing = DtdProcessing.Prohibit })
                 {
                     objectOut = (T)serializer.Deserialize(reader);

@@ -105,7 +105,7 @@ namespace WelnoTra.ProxyPlayground.ViewModels
             var show = await IoC.Get<IWindowManager>().ShowDialogAsync(entityVm);
             // ShowDialogAsync returns a nullable bool; a closed window (null) counts the same as
             // cancel.
-            return show == true ? true : false;
+            return show == true;
         }
 
         public async void New()
