@@ -320,23 +320,23 @@ namespace WelnoTra.ProxyPlayground.ViewModels
                     return;
                 }
 
-                SaveFileDialog downloader = new();
-                downloader.Filter = "Certificate file (*.crt)|*.crt|All files|*.*";
-                downloader.FileName = $"{cert.Hostname}.crt";
+                SaveFileDialog dialog = new();
+                dialog.Filter = "Certificate file (*.crt)|*.crt|All files|*.*";
+                dialog.FileName = $"{cert.Hostname}.crt";
 
-                if (downloader.ShowDialog() == true)
+                if (dialog.ShowDialog() == true)
                 {
-                    File.WriteAllText(downloader.FileName, cert.PemCertificate);
+                    File.WriteAllText(dialog.FileName, cert.PemCertificate);
                 }
 
-                downloader.Filter = "Certificate key file (*.key)|*.key|All files|*.*";
+                dialog.Filter = "Certificate key file (*.key)|*.key|All files|*.*";
                 // The key dialog suggests the certificate name with a .key extension; if the first
                 // dialog was cancelled this is still the hostname-based default.
-                downloader.FileName = IOPath.ChangeExtension(downloader.FileName, ".key");
+                dialog.FileName = IOPath.ChangeExtension(dialog.FileName, ".key");
 
-                if (downloader.ShowDialog() == true)
+                if (dialog.ShowDialog() == true)
                 {
-                    File.WriteAllText(downloader.FileName, cert.PemCertificateKey);
+                    File.WriteAllText(dialog.FileName, cert.PemCertificateKey);
                 }
             }
             catch (Exception x)
@@ -548,7 +548,7 @@ namespace WelnoTra.ProxyPlayground.ViewModels
 
                 DnsChecker checker = new();
 
-                // Resolve the proxy servers themselves: when a website points to one of them,<br/>
+                // Resolve the proxy servers themselves: when a website points to one of them,
                 // the server's address is compared as well.
                 Dictionary<string, IReadOnlyList<IPAddress>> serverAddresses = new(StringComparer.OrdinalIgnoreCase);
                 // All proxy servers are resolved in parallel. The lock guards the shared
@@ -570,7 +570,7 @@ namespace WelnoTra.ProxyPlayground.ViewModels
                 // A fresh label per run, so the answer never comes from a cache
                 string probeLabel = DnsChecker.NewProbeLabel();
 
-                // Only run the queries for the websites that are checkable;<br/>
+                // Only run the queries for the websites that are checkable;
                 // the others show a grey "Skipped" value (which is also the reset)
                 List<WebsiteViewModel> checkedTargets = [];
                 foreach (var vm in targets)
